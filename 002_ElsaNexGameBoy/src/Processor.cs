@@ -193,7 +193,6 @@ namespace ElsaNex.GameBoy
             /// </summary>
             /// <param name="Value"></param>
             public RegisterPair(ushort Value)
-                : base()
             {
                 // A struct constructor must assign every field. Value is written last, so it
                 // overwrites both bytes and the earlier zeros have no effect.

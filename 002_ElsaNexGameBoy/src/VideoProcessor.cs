@@ -128,6 +128,7 @@ namespace ElsaNex.GameBoy
         public double Run(double TimePassed)
         {
             Time += TimePassed;
+            FrameTime += TimePassed;
 
             // Each mode lasts a fixed time in seconds, indexed by the mode flag; at most one
             // transition happens per call.
@@ -200,8 +201,6 @@ namespace ElsaNex.GameBoy
                         break;
                 }
             }
-
-            FrameTime += TimePassed;
 
             // FPS is updated once per emulated second from the frames counted.
             if (FrameTime >= 1)

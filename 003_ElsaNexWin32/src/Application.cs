@@ -9,6 +9,7 @@ using SlimDX;
 using SlimDX.Direct3D9; 
 using ElsaNex.Core; 
 using ElsaNex.GameBoy; 
+using Size = System.Drawing.Size; 
 
 namespace ElsaNex.Win32 
 { 
@@ -366,6 +367,22 @@ namespace ElsaNex.Win32
 		{ 
 			StatePanel.Text = ""; 
 			MessageTimer.Stop(); 
+		} 
+		
+		/// <summary>
+		/// Writes the frame into the texture, 256 texels a row, and draws the quad with it.
+		/// </summary>
+		public void Present(uint[] ColorArray) 
+		{ 
+			Texture.LockRectangle(0, LockFlags.Discard).Data.WriteRange(ColorArray); 
+			Texture.UnlockRectangle(0); 
+			DrawDevice.BeginScene(); 
+			DrawDevice.SetTexture(0, Texture); 
+			DrawDevice.VertexFormat = CustomVertex.Format; 
+			DrawDevice.DrawUserPrimitives(PrimitiveType.TriangleStrip, 2, VertexArray); 
+			DrawDevice.EndScene(); 
+			DrawDevice.Present(); 
+			FPS++; 
 		} 
 		
 		private void ResetMenuItemEvent(object Sender, EventArgs Arguments) 

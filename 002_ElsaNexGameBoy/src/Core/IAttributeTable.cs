@@ -1,0 +1,7 @@
+namespace ElsaNex.Core
+{
+    public interface IAttributeTable
+    {
+        ITileAttributes GetTileAttributes(int Index);
+    }
+}

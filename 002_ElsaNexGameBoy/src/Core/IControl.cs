@@ -1,0 +1,9 @@
+namespace ElsaNex.Core
+{
+    public interface IControl
+    {
+        string Name { get; }
+
+        IController Controller { get; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace ElsaNex.Core
+{
+    public interface IIndexer
+    {
+        byte this[int Address] { get; set; }
+    }
+}

@@ -1,0 +1,9 @@
+namespace ElsaNex.Core
+{
+    public interface IInputStream : IStream
+    {
+        byte[] ReadBytes(int Count);
+
+        void Close();
+    }
+}

@@ -1,0 +1,7 @@
+namespace ElsaNex.Core
+{
+    public interface INameTable
+    {
+        int GetTileIndex(int Index);
+    }
+}

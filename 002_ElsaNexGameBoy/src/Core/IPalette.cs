@@ -1,0 +1,9 @@
+namespace ElsaNex.Core
+{
+    public interface IPalette
+    {
+        uint[] ColorArray { get; }
+
+        int Entries { get; }
+    }
+}

@@ -1,0 +1,9 @@
+namespace ElsaNex.Core
+{
+    public interface IPatternTable
+    {
+        ITile GetTile(int Index);
+
+        byte this[int Address] { get; }
+    }
+}

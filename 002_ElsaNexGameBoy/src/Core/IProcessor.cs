@@ -1,0 +1,7 @@
+namespace ElsaNex.Core
+{
+    public interface IProcessor
+    {
+        void Run(double TimePassed);
+    }
+}

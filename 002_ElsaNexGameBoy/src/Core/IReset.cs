@@ -1,0 +1,7 @@
+namespace ElsaNex.Core
+{
+    public interface IReset
+    {
+        void Reset();
+    }
+}

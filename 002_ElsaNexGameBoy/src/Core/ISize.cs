@@ -1,0 +1,9 @@
+namespace ElsaNex.Core
+{
+    public interface ISize
+    {
+        int Width { get; }
+
+        int Height { get; }
+    }
+}

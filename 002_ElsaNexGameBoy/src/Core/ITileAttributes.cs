@@ -1,0 +1,13 @@
+namespace ElsaNex.Core
+{
+    public interface ITileAttributes
+    {
+        int Bank { get; }
+
+        bool FlippedHorizontally { get; }
+
+        bool FlippedVertically { get; }
+
+        int PaletteIndex { get; }
+    }
+}

@@ -1,0 +1,13 @@
+// Stand-in for SlimDX (Direct3D 9), which cannot run here: only the members that ElsaNex.Win32
+// calls, written from those callers, drawing with System.Drawing into the device window.
+using System;
+
+namespace SlimDX.Direct3D9
+{
+    [Flags]
+    public enum CreateFlags
+    {
+        FpuPreserve = 0x02,
+        MixedVertexProcessing = 0x80
+    }
+}
