@@ -481,12 +481,12 @@ namespace ElsaNex.GameBoy
                 get
                 {
                     // Bit 7 holds the current speed, so the result is 1 for normal and 2 for
-                    // double. The constructor starts with 0x80, which makes it 2.
+                    // double. The constructor starts with 0x00, which makes it 1.
                     return (Value >> 7) + 1;
                 }
             }
 
-            public KEY1() : base(0x80) { }
+            public KEY1() : base(0x00) { }
 
             public override byte this[int Address]
             {
@@ -499,13 +499,13 @@ namespace ElsaNex.GameBoy
             }
 
             /// <summary>
-            /// Toggles the speed only when a switch has been prepared. The prepare bit is left set.
+            /// Toggles the speed only when a switch has been prepared, and clears the prepare bit.
             /// </summary>
             public void SpeedSwitch()
             {
                 if ((Value & 1) != 0)
                 {
-                    Value ^= 0x80;
+                    Value ^= 0x81;
                 }
             }
         }
@@ -909,7 +909,7 @@ namespace ElsaNex.GameBoy
             private double Cycles = CycleArray[0];
             private readonly IConsole Console;
 
-            private double Count, LastCount;
+            private double Count, Divider, LastCount;
             private readonly byte[] DataArray = new byte[4];
             private int Ticks;
             private readonly ITimer Timer;
@@ -927,9 +927,10 @@ namespace ElsaNex.GameBoy
                     switch (Address & 3)
                     {
                         case 0:
-                            // The divider is derived from the elapsed time at 16384 per unit and
-                            // truncated to a byte.
-                            DataArray[0] = (byte)(16384 * Timer.GetInterval(this));
+                            // The divider counts the time since it was last written at 16384 per
+                            // unit, truncated to a byte.
+                            Divider += Timer.GetInterval(this);
+                            DataArray[0] = (byte)(long)(16384 * Divider);
                             return DataArray[0];
 
                         case 1:
@@ -948,13 +949,23 @@ namespace ElsaNex.GameBoy
                     {
                         case 0:
                             DataArray[0] = 0;
+                            Divider = 0;
                             Timer.Reset(this);
                             return;
+
+                        case 1:
+                            Ticks = value;
+                            break;
 
                         case 2:
                             // The rate is taken from the two low bits of the control value:
                             // 0→4096, 1→262144, 2→65536, 3→16384.
                             Cycles = CycleArray[value & 3];
+                            break;
+
+                        case 3:
+                            // The count goes on from this moment at the new rate.
+                            LastCount = CycleArray[value & 3] * Timer.TimePassed;
                             break;
                     }
 
