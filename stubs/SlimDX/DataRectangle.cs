@@ -6,11 +6,8 @@ namespace SlimDX
     {
         public DataStream Data { get; private set; }
 
-        public int Pitch { get; private set; }
-
-        public DataRectangle(int Pitch, DataStream Data)
+        public DataRectangle(DataStream Data)
         {
-            this.Pitch = Pitch;
             this.Data = Data;
         }
     }

@@ -21,7 +21,7 @@ namespace SlimDX.Direct3D9
 
         public DataRectangle LockRectangle(int Level, LockFlags Flags)
         {
-            return new DataRectangle(Width * 4, new DataStream(PixelArray));
+            return new DataRectangle(new DataStream(PixelArray));
         }
 
         public void UnlockRectangle(int Level)
