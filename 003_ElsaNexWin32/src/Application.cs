@@ -245,8 +245,6 @@ namespace ElsaNex.Win32
 				case Keys.D7: 
 				case Keys.D8: 
 				case Keys.D9: 
-				case Keys.F5: 
-				case Keys.F8: 
 				break; 
 				default: 
 				if (Console != null) 
@@ -314,7 +312,10 @@ namespace ElsaNex.Win32
 		{ 
 			if (Console != null) 
 			{ 
-				new ControllerDialog(Console, InputDevice).ShowDialog(Form); 
+				using (ControllerDialog ControllerDialog = new ControllerDialog(Console, InputDevice, ConfigFile)) 
+				{ 
+					ControllerDialog.ShowDialog(Form); 
+				} 
 			} 
 		} 
 		
@@ -331,35 +332,40 @@ namespace ElsaNex.Win32
 				FileInfo File = new FileInfo(Open.FileName); 
 				BinaryReader Reader = new BinaryReader(System.IO.File.OpenRead(File.FullName)); 
 				
-				switch (File.Extension.ToLower()) 
+				try 
 				{ 
-					case ".gb": 
-					case ".sgb": 
-					case ".cgb": 
-					case ".gbc": 
-					// An existing Game Boy console is reused and only replaced when absent or of
-					// another type.
-					if (!(Console is ElsaNex.GameBoy.Console)) 
+					switch (File.Extension.ToLower()) 
 					{ 
-						Console = new ElsaNex.GameBoy.Console(this); 
+						case ".gb": 
+						case ".sgb": 
+						case ".cgb": 
+						case ".gbc": 
+						// An existing Game Boy console is reused and only replaced when absent or of
+						// another type.
+						if (!(Console is ElsaNex.GameBoy.Console)) 
+						{ 
+							Console = new ElsaNex.GameBoy.Console(this); 
+						} 
+						
+						Console.Load(new InputStream(File.FullName)); 
+						// Client area is twice the console resolution plus the menu and status bar.
+						Form.ClientSize = new Size(Console.VideoProcessor.ScreenSize.Width * 2, Console.VideoProcessor.ScreenSize.Height * 2 + MenuStrip.Height + StatusBar.Height); 
+						// X runs from 256 on the left to width - 64 on the right. Y runs from 0 at the
+						// top down to the screen height.
+						DrawDevice.SetTransform(TransformState.Projection, Matrix.OrthoOffCenterLH(256, Console.VideoProcessor.ScreenSize.Width - 64, Console.VideoProcessor.ScreenSize.Height, 0, 0.1F, 100.0F)); 
+						FPS_Panel.Text = "";
+						// Rebuilt on every load so key bindings are re-read for the current first
+						// controller.
+						InputDevice = new InputDevice(Console.ControllerArray[0], ConfigFile);
+						Form.Text = "ElsaNex - " + File.Name; 
+						Timer.Reset(); 
+						break; 
 					} 
-					
-					Console.Load(new InputStream(File.FullName)); 
-					// Client area is twice the console resolution plus the menu and status bar.
-					Form.ClientSize = new Size(Console.VideoProcessor.ScreenSize.Width * 2, Console.VideoProcessor.ScreenSize.Height * 2 + MenuStrip.Height + StatusBar.Height); 
-					// X runs from 256 on the left to width - 64 on the right. Y runs from 0 at the
-					// top down to the screen height.
-					DrawDevice.SetTransform(TransformState.Projection, Matrix.OrthoOffCenterLH(256, Console.VideoProcessor.ScreenSize.Width - 64, Console.VideoProcessor.ScreenSize.Height, 0, 0.1F, 100.0F)); 
-					FPS_Panel.Text = "";
-					// Rebuilt on every load so key bindings are re-read for the current first
-					// controller.
-					InputDevice = new InputDevice(Console.ControllerArray[0], ConfigFile);
-					Form.Text = "ElsaNex - " + File.Name; 
-					Timer.Reset(); 
-					break; 
 				} 
-				
-				Reader.Close(); 
+				finally 
+				{ 
+					Reader.Close(); 
+				} 
 			} 
 		} 
 		

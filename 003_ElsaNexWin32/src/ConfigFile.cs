@@ -35,10 +35,16 @@ namespace ElsaNex.Win32
             {
                 Lines = File.ReadAllLines(Path);
             }
+            catch (FileNotFoundException)
+            {
+                // When the file does not exist, only the empty root section exists, so Empty
+                // reports true and Save later creates the file.
+                return;
+            }
             catch
             {
-                // When the file cannot be read, only the empty root section exists, so Empty
-                // reports true and Save later creates the file.
+                // A file that exists but cannot be read is not overwritten by automatic saves.
+                this.AutoSave = false;
                 return;
             }
             Section = "root";
@@ -64,9 +70,8 @@ namespace ElsaNex.Win32
                     if (Pair != "")
                     {
                         // The value is everything after the first '=', so "a=b=c" stores "b=c"
-                        // under "a". A key repeated within one section makes Add throw out of the
-                        // constructor.
-                        ValueList[Section].Add(Pair, Lines[i].Remove(0, Lines[i].IndexOf('=') + 1));
+                        // under "a". A key repeated within one section keeps its last value.
+                        ValueList[Section][Pair] = Lines[i].Remove(0, Lines[i].IndexOf('=') + 1);
                     }
                 }
             }
@@ -164,29 +169,35 @@ namespace ElsaNex.Win32
             {
                 return false;
             }
-            foreach (KeyValuePair<string, Dictionary<string, string>> pair in ValueList)
+            try
             {
-                if (pair.Value != null)
+                foreach (KeyValuePair<string, Dictionary<string, string>> pair in ValueList)
                 {
-                    if (pair.Key != "root")
+                    if (pair.Value != null)
                     {
-                        // Root entries get no header, so on reload they land in root only if they
-                        // come before every header.
-                        Stream.WriteLine("[" + pair.Key + "]");//Section
-                    }
-                    foreach (KeyValuePair<string,string> valuepair in pair.Value)
-                    {
-                        if (valuepair.Value != null)
+                        if (pair.Key != "root")
                         {
-                            // A name containing '=' is split at that point when the file is read
-                            // back.
-                            Stream.WriteLine(valuepair.Key + "=" + valuepair.Value);
+                            // Root entries get no header, so on reload they land in root only if
+                            // they come before every header.
+                            Stream.WriteLine("[" + pair.Key + "]");//Section
                         }
+                        foreach (KeyValuePair<string,string> valuepair in pair.Value)
+                        {
+                            if (valuepair.Value != null)
+                            {
+                                // A name containing '=' is split at that point when the file is
+                                // read back.
+                                Stream.WriteLine(valuepair.Key + "=" + valuepair.Value);
+                            }
+                        }
+                        Stream.WriteLine();//Newline between sections
                     }
-                    Stream.WriteLine();//Newline between sections
                 }
             }
-            Stream.Close();
+            finally
+            {
+                Stream.Close();
+            }
             return true;
         }
         #endregion

@@ -14,7 +14,7 @@ namespace ElsaNex.Win32
 		private readonly Button OK_Button = new Button(); 
 		private readonly TabControl TabControl = new TabControl(); 
 		
-		public ControllerDialog(IConsole Console, InputDevice InputDevice) 
+		public ControllerDialog(IConsole Console, InputDevice InputDevice, ConfigFile ConfigFile) 
 		{ 
 			Text = "Control Setup"; ClientSize = new Size(420, 340); 
 			FormBorderStyle = FormBorderStyle.FixedDialog; 
@@ -30,7 +30,9 @@ namespace ElsaNex.Win32
 			 
 			foreach (IController Controller in Console.ControllerArray) 
 			{ 
-				TabControl.TabPages.Add(new ControllerTabPage(TabControl, InputDevice, Controller)); 
+				// The program's input device maps the first controller; each other controller gets
+				// a map of its own.
+				TabControl.TabPages.Add(new ControllerTabPage(TabControl, Controller == Console.ControllerArray[0] ? InputDevice : new InputDevice(Controller, ConfigFile), Controller)); 
 			} 
 		} 
 		

@@ -14,10 +14,10 @@ namespace ElsaNex.Win32
         [DllImport("Kernel32.dll")]
         private static extern bool QueryPerformanceFrequency(out Int64 Frequency);
         // Timer fields
-        private static Int64 Count = 0L;
+        private Int64 Count = 0L;
         private static Int64 Frequency = 0L;
-        private static Int64 LastCount = 0L;
-        private static Boolean Paused = false;
+        private Int64 LastCount = 0L;
+        private Boolean Paused = false;
 
         public Double TimePassed
         {

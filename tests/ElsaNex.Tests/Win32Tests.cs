@@ -1,4 +1,5 @@
 using System.IO;
+using System.Linq;
 using System.Threading;
 using System.Windows.Forms;
 using ElsaNex.Core;
@@ -17,7 +18,7 @@ namespace ElsaNex.Tests
         public void ConfigFileReadsSectionsKeysAndValues()
         {
             string Path = System.IO.Path.GetTempFileName();
-            File.WriteAllLines(Path, new[] { "top=1", "[Video]", "  FrameSkip=2", "a = b", "x=y=z", "=skipped", "Count=abc", "[Keys]", "Jump=space", "\t[Video]", "Scale=2.5" });
+            File.WriteAllLines(Path, new[] { "top=1", "[Video]", "  FrameSkip=2", "a = b", "x=y=z", "=skipped", "Count=abc", "Scale=1", "[Keys]", "Jump=space", "\t[Video]", "Scale=2.5" });
             ConfigFile ConfigFile = new ConfigFile(Path);
             File.Delete(Path);
 
@@ -38,7 +39,8 @@ namespace ElsaNex.Tests
             ConfigFile.Get("Video", "Count", ref Number);
             Assert.Equal(2, Number);
 
-            // A repeated header adds to the section it names.
+            // A repeated header adds to the section it names, and a repeated key keeps its last
+            // value.
             double Scale = 0;
             ConfigFile.Get("Video", "Scale", ref Scale);
             Assert.Equal(2.5, Scale);
@@ -76,7 +78,6 @@ namespace ElsaNex.Tests
             Assert.Equal(5, Changes);
 
             ConfigFile ReadBack = new ConfigFile(Path);
-            File.Delete(Path);
             int FrameSkip = 0, Version = 0;
             Keys Start = Keys.None;
             string Text = "unchanged";
@@ -86,6 +87,16 @@ namespace ElsaNex.Tests
             ReadBack.Get("Player 1", "Other", ref Text);
             ReadBack.Get("", "Name", ref Text);
             Assert.Equal(new object[] { 4, 2, Keys.Enter, "unchanged" }, new object[] { FrameSkip, Version, Start, Text });
+
+            // A file that is there but cannot be read is not overwritten.
+            File.WriteAllLines(Path, new[] { "[Player 1]", "Start=Enter" });
+            using (new FileStream(Path, FileMode.Open, FileAccess.ReadWrite, FileShare.None))
+            {
+                ConfigFile = new ConfigFile(Path, true);
+            }
+            ConfigFile.Set("VideoProcessor", "FrameSkip", 1);
+            Assert.Equal(new[] { "[Player 1]", "Start=Enter" }, File.ReadAllLines(Path));
+            File.Delete(Path);
         }
 
         [Fact]
@@ -109,6 +120,13 @@ namespace ElsaNex.Tests
             InputDevice[Keys.Enter] = true;
             Assert.Equal(1, Controller[Start]);
             Assert.Contains("Start=Enter", File.ReadAllLines(Path));
+
+            // A console with two controllers gets a tab for each in the setup dialog.
+            typeof(ElsaNex.GameBoy.Console).GetProperty("ControllerArray").SetValue(Controller.Console, new[] { Controller, Host.Start(new byte[0]).Console.ControllerArray[0] });
+            using (ControllerDialog ControllerDialog = new ControllerDialog(Controller.Console, InputDevice, ConfigFile))
+            {
+                Assert.Equal(2, ControllerDialog.Controls.OfType<TabControl>().Single().TabPages.Count);
+            }
             File.Delete(Path);
         }
 
